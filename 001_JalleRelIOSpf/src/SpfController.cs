@@ -10,6 +10,7 @@ namespace JalleRel.IO.Spf
 		Ens			= 2,
 		Hss1		= 4,
         Hss2        = 5,
-        Hss3        = 6
+        Hss3        = 6,
+        Pssb        = 7
 	}
 }

@@ -257,7 +257,8 @@ namespace JalleRel.IO.Spf {
 			/// </summary>
 			euc_HSS1=4,		//HSS 1		0x04
             euc_HSS2,       //HSS 2     0x05
-            euc_HSS3        //HSS 3     0x06
+            euc_HSS3,       //HSS 3     0x06
+            euc_PSSB=7      //PSSB      0x07
 		};
         #endregion
         
