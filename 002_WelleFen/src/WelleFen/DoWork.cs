@@ -53,7 +53,7 @@ namespace WelleFen
 
             // The try/finally sits inside both usings, so the battery is re-enabled before
             // WorkingHelper and SpfAutoOffline are disposed.
-            using (new SpfAutoOffline(_container.Resolve<Spf>()))
+            using (new SpfAutoOffline())
             using (var wh = _container.Resolve<WorkingHelper>(true))
             {
                 try

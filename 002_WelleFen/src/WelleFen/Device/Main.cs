@@ -75,7 +75,7 @@ namespace WelleFen.Device
             var spf = _container.Resolve<Spf>();
             var inverter = _container.Resolve<IInverter>();
 
-            return inverter.Transaction.WithRetry(SpfController.Strg, () =>
+            return inverter.Transaction.WithRetry<UInt32>(SpfController.Strg, () =>
             {
                 try
                 {

@@ -1,0 +1,8 @@
+namespace WelleFen.Device
+{
+    public enum ControllerState
+    {
+        Application,
+        Bootloader
+    }
+}

@@ -1,0 +1,8 @@
+namespace WelleFen.Device
+{
+    interface IGip
+    {
+        ushort ReadVersionBootloaderSw();
+        ushort ReadVersionSw();
+    }
+}

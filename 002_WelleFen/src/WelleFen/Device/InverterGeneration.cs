@@ -1,0 +1,9 @@
+namespace WelleFen.Device
+{
+    public enum InverterGeneration
+    {
+        StringInverterFirstGeneration,
+        StringInverterSecondGeneration,
+        CentralInverter
+    }
+}
