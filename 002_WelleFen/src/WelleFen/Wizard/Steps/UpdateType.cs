@@ -1,0 +1,11 @@
+namespace WelleFen.Wizard.Steps
+{
+    public enum UpdateType
+    {
+        Upgrade,
+        Same,
+        Downgrade,
+        Beta,
+        None
+    }
+}
