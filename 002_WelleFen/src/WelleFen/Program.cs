@@ -17,9 +17,6 @@ namespace WelleFen
         [STAThread]
         static int Main(string[] args)
         {
-            Application.EnableVisualStyles();
-            Application.SetCompatibleTextRenderingDefault(false);
-
             Options options;
             try
             {
@@ -30,6 +27,9 @@ namespace WelleFen
                 Console.Error.WriteLine(Options.Usage);
                 return 1;
             }
+
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
 
             using (var languageForm = new LanguageForm())
             {
