@@ -166,6 +166,16 @@ static void power_up(void)
     put_version(PSSB, 4, 0x0BB8, 4);
 }
 
+static int read_table(int controller, uint16_t index, TspfData *data)
+{
+    Table *t = find(controller, index, -1);
+    if (t == NULL)
+        return SpfAddressNotAccessible;
+    memcpy(data->Data, t->data, t->length);
+    data->DataLen = t->length;
+    return Ok;
+}
+
 /* The controller a request goes to, or the result code that stops it. */
 static int addressed(Connection *c, int *controller)
 {
@@ -400,12 +410,7 @@ int RdTable(Connection *c, uint16_t index, TspfData *data)
         data->Data[0] = sus_read_state();
         return Ok;
     }
-    Table *t = find(controller, index, -1);
-    if (t == NULL)
-        return SpfAddressNotAccessible;
-    memcpy(data->Data, t->data, t->length);
-    data->DataLen = t->length;
-    return Ok;
+    return read_table(controller, index, data);
 }
 
 int WrTable(Connection *c, uint16_t index, TspfData *data)
@@ -446,14 +451,7 @@ int WrTable(Connection *c, uint16_t index, TspfData *data)
 int WrRdTable(Connection *c, uint16_t index, TspfData *data)
 {
     int controller, result = addressed(c, &controller);
-    if (result != Ok)
-        return result;
-    Table *t = find(controller, index, -1);
-    if (t == NULL)
-        return SpfAddressNotAccessible;
-    memcpy(data->Data, t->data, t->length);
-    data->DataLen = t->length;
-    return Ok;
+    return result != Ok ? result : read_table(controller, index, data);
 }
 
 int SLAutoInit(SaveLogin *sl, Connection *c)

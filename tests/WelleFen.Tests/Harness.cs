@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Hashing;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Evravan.Industrie.LightCore;
@@ -55,9 +56,11 @@ namespace WelleFen.Tests
 
         public static void WaitFor(Func<bool> condition)
         {
-            for (var i = 0; i < 300 && !condition(); i++)
+            for (var i = 0; !condition(); i++)
+            {
+                Assert.True(i < 300, "still waiting after 30 s");
                 Thread.Sleep(100);
-            Assert.True(condition());
+            }
         }
     }
 
@@ -83,6 +86,20 @@ namespace WelleFen.Tests
         }
 
         public MainForm Form { get; private set; }
+
+        /// <summary>
+        /// Closes the message box that the running validation shows, if it is open yet.
+        /// </summary>
+        public bool CloseBox(string caption)
+        {
+            return (bool)Form.Invoke(new Func<bool>(() =>
+            {
+                var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != Form && f.Text == caption);
+                if (box != null)
+                    box.Close();
+                return box != null;
+            }));
+        }
 
         public void Dispose()
         {

@@ -47,6 +47,24 @@ namespace WelleFen.Tests
             Assert.Equal(InverterGeneration.StringInverterSecondGeneration, container.Resolve<IInverter>().Generation);
         }
 
+        [Theory]
+        [InlineData("", 1)]
+        [InlineData("localhost", 2)]
+        public void ConnectionErrorShowsTheBoxAndStays(string host, byte busAddress)
+        {
+            var container = Harness.Container();
+            var step = (ConnectionStep)container.Resolve<WizardLogic>().CurrentStep;
+            step.TcpHostName = host;
+            step.TcpBusAddress = busAddress;
+            using (var ui = new UiThread(container))
+            {
+                bool? valid = null;
+                step.ValidateAsync(result => valid = result);
+                Harness.WaitFor(() => ui.CloseBox(Localization.GlobalError));
+                Harness.WaitFor(() => valid == false);
+            }
+        }
+
         [Fact]
         public void MainFormMovesToTheInfoPageAfterConnecting()
         {
