@@ -75,16 +75,19 @@ namespace WelleFen.Wizard.Steps
                 }
                 return true;
             }
-            catch (Exception e)
+            catch (SpfDllException)
             {
-                if (e is SpfDllException || e is SpfCommunicationException)
-                    ShowError(Localization.GlobalCommunicationError);
-                else if (e is NotSupportedException)
-                    ShowError(Localization.ConnectionStepUnknownPowerId);
-                else
-                    throw;
-                return false;
+                ShowError(Localization.GlobalCommunicationError);
             }
+            catch (SpfCommunicationException)
+            {
+                ShowError(Localization.GlobalCommunicationError);
+            }
+            catch (NotSupportedException)
+            {
+                ShowError(Localization.ConnectionStepUnknownPowerId);
+            }
+            return false;
         }
 
         private void ShowError(string text)
