@@ -233,5 +233,25 @@ namespace WelleFen.Tests
             Assert.Equal(new double[] { 95, 100 }, progress.Skip(progress.Count - 2));
             Assert.Equal(3 + 11 + 2, progress.Count);
         }
+
+        [Fact]
+        public void RejectedBlockEndsTheTransfer()
+        {
+            var kb = Connected().Resolve<IKb>();
+            var progress = new List<double>();
+
+            kb.EnableSoftwareUpdateService();
+            Settle(kb);
+            // The service drops out after the first block, so the device rejects the second.
+            var e = Assert.Throws<SpfCommunicationException>(() => kb.SendUpdateToSoftwareUpdateService(Harness.UpdateFile(), p =>
+            {
+                progress.Add(p);
+                if (progress.Count == 4)
+                    kb.ResetSoftwareUpdateService();
+            }));
+
+            Assert.Equal("Invalid request", e.Message);
+            Assert.Equal(4, progress.Count);
+        }
     }
 }

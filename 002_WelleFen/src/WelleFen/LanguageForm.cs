@@ -101,7 +101,7 @@ namespace WelleFen
                 var languageInfo = obj as LanguageInfo;
 
                 if (languageInfo != null)
-                    if (languageInfo.CultureInfo.Parent != CultureInfo.InvariantCulture ? languageInfo.CultureInfo.Parent.LCID == (Application.CurrentCulture.Parent != CultureInfo.InvariantCulture ? Application.CurrentCulture.Parent.LCID : Application.CurrentCulture.LCID) : languageInfo.CultureInfo.LCID == (Application.CurrentCulture.Parent != CultureInfo.InvariantCulture ? Application.CurrentCulture.Parent.LCID : Application.CurrentCulture.LCID))
+                    if (languageInfo.CultureInfo.Parent != CultureInfo.InvariantCulture ? languageInfo.CultureInfo.Parent.LCID == (cultureInfo.Parent != CultureInfo.InvariantCulture ? cultureInfo.Parent.LCID : cultureInfo.LCID) : languageInfo.CultureInfo.LCID == (cultureInfo.Parent != CultureInfo.InvariantCulture ? cultureInfo.Parent.LCID : cultureInfo.LCID))
                         return true;
 
                 return false;

@@ -317,14 +317,14 @@ namespace WelleFen.Device
                         }
                         catch (SpfDllException e)
                         {
-                            // An SpfInvalidRequest reply is not rethrown, so this block is not
-                            // resent and the loop moves on to the next offset. Other errors go
-                            // back to WithRetry.
+                            // An SpfInvalidRequest reply reads the state first. Every error then
+                            // goes back to WithRetry, which resends the block.
                             if (e.ResultCode != SpfResultCode.SpfInvalidRequest)
                                 throw;
 
                             // check failed; how did it behave? (no way too check for error response, unfortunately)
                             state = GetSoftwareUpdateServiceState();
+                            throw;
                         }
                     });
 

@@ -24,6 +24,11 @@ namespace WelleFen.Wizard
             {
                 result = this._step.Validate();
             }
+            catch (Exception)
+            {
+                // A Validate that throws counts as not valid, instead of ending the program.
+                result = false;
+            }
             finally
             {
                 if (this._callback != null)

@@ -48,17 +48,21 @@ namespace WelleFen.UI.Panels
 
             // Loads the RTF from the main assembly first as a fallback. It is then replaced by the
             // copy in the satellite assembly for the parent of the current UI culture. If that
-            // lookup throws, the fallback stream is kept.
+            // lookup throws, the fallback stream is kept. The stream not loaded and the loaded one
+            // are both disposed.
             System.IO.Stream stream = typeof(DisclaimerPanel).Assembly.GetManifestResourceStream("WelleFen.UI.Panels.DisclaimerRENVILIA.rtf");
             try
             {
-                stream = typeof(DisclaimerPanel).Assembly.GetSatelliteAssembly(CultureInfo.CurrentUICulture.Parent).GetManifestResourceStream("WelleFen.UI.Panels.DisclaimerRENVILIA.rtf");
+                var satellite = typeof(DisclaimerPanel).Assembly.GetSatelliteAssembly(CultureInfo.CurrentUICulture.Parent).GetManifestResourceStream("WelleFen.UI.Panels.DisclaimerRENVILIA.rtf");
+                stream?.Dispose();
+                stream = satellite;
             }
             catch
             {
             }
 
-            this.richTextBox1.LoadFile(stream, RichTextBoxStreamType.RichText);
+            using (stream)
+                this.richTextBox1.LoadFile(stream, RichTextBoxStreamType.RichText);
 
             this._step = step;
         }
