@@ -3,15 +3,15 @@ using System;
 namespace JalleRel.IO.Spf {
 
 	//This is the SPF class with all the interface ability.
-	public class Spf {
+	public class Spf : IDisposable {
 
 		private IntPtr spfptr = IntPtr.Zero;
 		private IntPtr slptr  = IntPtr.Zero;
 
 		//constructor
 		public Spf() {
-			// Both native handles are created here and released only in the finalizer, so every
-			// instance holds native resources until it is collected.
+			// Both native handles are created here and released by Dispose, or else by the finalizer
+			// when the instance is collected.
 			spfptr = UnsafeSpf.Create();
 			slptr = UnsafeSpf.CreateSL();
 		}
@@ -23,6 +23,17 @@ namespace JalleRel.IO.Spf {
 			UnsafeSpf.DestroySL(slptr);
 			spfptr = IntPtr.Zero;
 			slptr = IntPtr.Zero;
+		}
+
+		//releases the native handles now; a second call does nothing
+		public void Dispose() {
+			if(spfptr != IntPtr.Zero) {
+				UnsafeSpf.Destroy(spfptr);
+				UnsafeSpf.DestroySL(slptr);
+				spfptr = IntPtr.Zero;
+				slptr = IntPtr.Zero;
+			}
+			GC.SuppressFinalize(this);
 		}
 
 		//set the port to communicate over
