@@ -2,8 +2,6 @@ namespace WelleFen.UI.Panels
 {
     #region Using Directives
 
-    #region Using Directives
-
     using System;
     using System.Globalization;
     using System.Windows.Forms;
@@ -13,16 +11,12 @@ namespace WelleFen.UI.Panels
 
     #endregion Using Directives
 
-    #endregion Using Directives
-
     /// <summary>
     /// Wizard page for the host name and bus address. The ConnectionStep holds both values and the
     /// panel mirrors them both ways.
     /// </summary>
     internal class ConnectionPanel : WizardPanel
     {
-        #region Fields
-
         #region Fields
 
         private ComboBox comboBoxBusAddress;
@@ -47,10 +41,6 @@ namespace WelleFen.UI.Panels
 
         #endregion Fields
 
-        #endregion Fields
-
-        #region Constructors
-
         #region Constructors
 
         public ConnectionPanel(ConnectionStep step)
@@ -68,10 +58,6 @@ namespace WelleFen.UI.Panels
         }
 
         #endregion Constructors
-
-        #endregion Constructors
-
-        #region Methods
 
         #region Methods
 
@@ -183,8 +169,6 @@ namespace WelleFen.UI.Panels
             this.textBoxHostName.Text = this._step.TcpHostName;
             this.comboBoxBusAddress.SelectedItem = this._step.TcpBusAddress.ToString(CultureInfo.InvariantCulture);
         }
-
-        #endregion Methods
 
         #endregion Methods
     }

@@ -4,15 +4,11 @@ namespace WelleFen.UI.Panels
 {
     #region Using Directives
 
-    #region Using Directives
-
     using System;
     using System.Globalization;
 
     using WelleFen.Wizard;
     using WelleFen.Wizard.Steps;
-
-    #endregion Using Directives
 
     #endregion Using Directives
 
@@ -24,8 +20,6 @@ namespace WelleFen.UI.Panels
     {
         #region Fields
 
-        #region Fields
-
         private System.ComponentModel.Container components;
         private Label label1;
         private Label label11;
@@ -35,10 +29,6 @@ namespace WelleFen.UI.Panels
         private readonly DisclaimerStep _step;
 
         #endregion Fields
-
-        #endregion Fields
-
-        #region Constructors
 
         #region Constructors
 
@@ -68,10 +58,6 @@ namespace WelleFen.UI.Panels
         }
 
         #endregion Constructors
-
-        #endregion Constructors
-
-        #region Methods
 
         #region Methods
 
@@ -144,8 +130,6 @@ namespace WelleFen.UI.Panels
             else
                 this._step.Accepted = false;
         }
-
-        #endregion Methods
 
         #endregion Methods
     }

@@ -4,11 +4,7 @@ namespace WelleFen.UI.Panels
 {
     #region Using Directives
 
-    #region Using Directives
-
     using System.Windows.Forms;
-
-    #endregion Using Directives
 
     #endregion Using Directives
 
@@ -20,8 +16,6 @@ namespace WelleFen.UI.Panels
     {
         #region Fields
 
-        #region Fields
-
         private System.ComponentModel.Container components;
         private Label label11;
         private Label label12;
@@ -29,10 +23,6 @@ namespace WelleFen.UI.Panels
         private DoneStep _step;
 
         #endregion Fields
-
-        #endregion Fields
-
-        #region Constructors
 
         #region Constructors
 
@@ -43,10 +33,6 @@ namespace WelleFen.UI.Panels
         }
 
         #endregion Constructors
-
-        #endregion Constructors
-
-        #region Methods
 
         #region Methods
 
@@ -103,8 +89,6 @@ namespace WelleFen.UI.Panels
             this.ResumeLayout(false);
 
         }
-
-        #endregion Methods
 
         #endregion Methods
     }

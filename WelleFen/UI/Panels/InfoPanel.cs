@@ -3,16 +3,12 @@ namespace WelleFen.UI.Panels
 {
     #region Using Directives
 
-    #region Using Directives
-
     using System;
     using System.Windows.Forms;
 
     using WelleFen.Tools;
     using WelleFen.Wizard;
     using WelleFen.Wizard.Steps;
-
-    #endregion Using Directives
 
     #endregion Using Directives
 
@@ -23,8 +19,6 @@ namespace WelleFen.UI.Panels
     /// </summary>
     internal class InfoPanel : WizardPanel
     {
-        #region Fields
-
         #region Fields
 
         private GroupBox groupBoxInverter;
@@ -56,10 +50,6 @@ namespace WelleFen.UI.Panels
 
         #endregion Fields
 
-        #endregion Fields
-
-        #region Constructors
-
         #region Constructors
 
         public InfoPanel(InfoStep step)
@@ -74,10 +64,6 @@ namespace WelleFen.UI.Panels
         }
 
         #endregion Constructors
-
-        #endregion Constructors
-
-        #region Methods
 
         #region Methods
 
@@ -403,8 +389,6 @@ namespace WelleFen.UI.Panels
             this.pictureBox2.Visible = !this._step.OnlyUiUpdate;
             this.labelWarning2.Visible = !this._step.OnlyUiUpdate;
         }
-
-        #endregion Methods
 
         #endregion Methods
     }
