@@ -417,9 +417,7 @@ namespace JalleRel.IO.Spf {
 
 		//get the error string from an error
 		public string GetErrorString(SpfResultCode err) {
-			// The capacity of 50 matches MAX_ERRSTR_SIZE, which is the buffer the native side
-			// fills.
-			System.Text.StringBuilder str = new System.Text.StringBuilder(50);
+			System.Text.StringBuilder str = new System.Text.StringBuilder(UnsafeSpf.MAX_ERRSTR_SIZE);
 			UnsafeSpf.GetErrStr(spfptr, err, str);
 			return str.ToString();
 		}

@@ -65,12 +65,12 @@ namespace WelleFen.Device
                 {
                     // Table 206 is first queried with a single 0x00 byte. A one-byte reply of 0x01
                     // means Swr2 alone, and the 32-bit read is skipped.
-                    var swr2 = spf.WriteReadTable(206, new byte[] { 0x00 });
+                    var swr2 = spf.WriteReadTable(SpfTableHwFeatures, new byte[] { 0x00 });
                     if (swr2.Length == 1 && swr2[0] == 0x01)
                         return KbHardwareFeatures.Swr2;
                     // Otherwise the same table is read as a 32-bit value and cast directly to the
                     // flag set, so unknown bits are kept.
-                    return (KbHardwareFeatures)spf.ReadTable<UInt32>(206);
+                    return (KbHardwareFeatures)spf.ReadTable<UInt32>(SpfTableHwFeatures);
                 }
                 catch (SpfDllException e)
                 {
@@ -94,7 +94,7 @@ namespace WelleFen.Device
 
             inverter.Transaction.WithRetry(SpfController.Kb, () =>
             {
-                spf.WriteTable(206, (byte)~(byte)conf);
+                spf.WriteTable(SpfTableHwFeatures, (byte)~(byte)conf);
             });
         }
 
