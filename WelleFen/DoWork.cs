@@ -92,8 +92,6 @@ namespace WelleFen
                         }
                     }
 
-                    var sw = new Stopwatch();
-                    sw.Start();
                     // The service is switched off first. The next loop then waits for Idle before
                     // the service is switched back on.
                     kb.EnableSoftwareUpdateService(false);
@@ -101,7 +99,7 @@ namespace WelleFen
                     wh.SetWorkingInfo(DoWorkLocalization.WaitingForIdle);
                     wh.SetWorkingProgress(2.5);
 
-                    sw = new Stopwatch();
+                    var sw = new Stopwatch();
                     sw.Start();
 
                     KbSoftwareUpdateServiceState state;
